@@ -86,8 +86,11 @@ namespace CG_SN
 
             // UBHeuristic returns the negated lifetime, so the sign is flipped back before
             // comparing with bestobj.
-            double initialSolution = -UBHeuristic();
-            if (initialSolution > bestobj) bestobj = initialSolution;
+            if (treez.Count >= 1)
+            {
+                double initialSolution = -UBHeuristic();
+                if (initialSolution > bestobj) bestobj = initialSolution;
+            }
             file.WriteLine("Initial Feasible Solution=" + bestobj);
 
             int loopCount = 0;
