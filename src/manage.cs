@@ -269,6 +269,13 @@ namespace CG_SN
                         }
                     }
                 }
+                // A front node with no fractional z that beats the incumbent becomes the new best
+                // solution, as an integral child does; only the root reaches the front so.
+                else if (objtree[0] > bestobj)
+                {
+                    bestobj = Math.Round(objtree[0], 4);
+                    equatebestz(realz[0]);
+                }
 
                 // The expanded node is dropped from all three lists together, keeping their
                 // indices matched.
