@@ -1,7 +1,6 @@
 // Stand-in for the part of IBM ILOG CPLEX's .NET API (ILOG.Concert, ILOG.CPLEX) that src/ALG.cs
 // calls; CPLEX itself is not served here. The model is kept here and handed to Google.OrTools at
 // each Solve: CLP for a pure LP (with duals), SCIP when any variable is Bool.
-using System;
 using System.Collections.Generic;
 using Google.OrTools.LinearSolver;
 using ILOG.Concert;
@@ -83,7 +82,7 @@ namespace ILOG.CPLEX
         class Range : IRange
         {
             public double LB, UB, Dual;
-            public LinearExpr Expr = new LinearExpr();
+            public LinearExpr Expr;
         }
 
         class Objective : IObjective
