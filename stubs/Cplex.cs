@@ -174,9 +174,13 @@ namespace ILOG.CPLEX
                    : result == Solver.ResultStatus.INFEASIBLE ? Status.Infeasible : Status.Unknown;
             if (status != Status.Optimal)
                 return false;
-            ObjValue = goal.Value();
             foreach (Var var in vars)
                 var.Value = columns[var].SolutionValue();
+            // The objective of the solution itself: SCIP's own figure can stray from it by 1e-4
+            // when the duals reach 1e6, which column generation then takes for an improving column.
+            ObjValue = 0;
+            foreach (KeyValuePair<Var, double> term in ((LinearExpr)objective.Expr).Sum())
+                ObjValue += term.Value * term.Key.Value;
             // OR-Tools' duals follow reduced cost = objective coefficient - sum(dual x entry).
             if (!mip)
                 for (int r = 0; r < ranges.Count; r++)
