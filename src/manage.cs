@@ -526,7 +526,6 @@ namespace CG_SN
                 {
                     OBJECTIVE += energyMin[t];
                 }
-                OBJECTIVE = -OBJECTIVE;
             }
             else if (feasiblityStatus && COST > B)
             {
