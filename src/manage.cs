@@ -555,8 +555,8 @@ namespace CG_SN
             }
         }
         /// <summary>
-        /// Remaining life of a sensor is E/e minus the lifetime it already served in earlier
-        /// events.
+        /// Remaining life of a sensor is floor(E/e) minus the lifetime it already served in
+        /// earlier events.
         /// </summary>
         private void Calculate_g_ikt(int eNo)
         {
@@ -569,7 +569,7 @@ namespace CG_SN
                     {
                         sum_s_ikt[i, k] = sum_s_ikt[i, k] + s_ikt[i, k, t];
                     }
-                    g_ikt[i, k] = E[k] / e[k] - sum_s_ikt[i, k];
+                    g_ikt[i, k] = Math.Floor(E[k] / e[k]) - sum_s_ikt[i, k];
                 }
             }
         }
