@@ -203,7 +203,6 @@ namespace CG_SN
                 // negatives from looping forever.
                 double subobj = -0.00001;
 
-                bool chileInf = true;
                 // All T period subproblems, plus the selection subproblem at index T, are solved
                 // before any result is collected. Index T stands for SubPr2[0] throughout the
                 // loop.
@@ -234,7 +233,6 @@ namespace CG_SN
                         {
                             whichsub = -1;
                             childStat = false;
-                            chileInf = false;
                         }
                         else
                         {
@@ -268,7 +266,6 @@ namespace CG_SN
                         {
                             whichsub = -1;
                             childStat = false;
-                            chileInf = false;
                         }
                         else
                         {
@@ -348,7 +345,6 @@ namespace CG_SN
                     }
                     masterSolver.Solve();
                     GetChildState();
-                    double omAfter = masterSolver.ObjValue;
 
 
 

@@ -17,13 +17,6 @@ namespace CG_SN {
             noPoints = Instance.noPoints;
             noTypeSensor = Instance.noTypeSensor;
             B = Instance.B;
-            cover = new int[noPoints, noPoints, noTypeSensor];
-            Quality = new int[noPoints];
-            cost = new double[noTypeSensor];
-            Energy = new double[noTypeSensor];
-            energy = new double[noTypeSensor];
-            // These assignments replace the arrays allocated just above with the instance's own
-            // arrays, so the earlier sizes are not enforced.
             cover = Instance.cover;
             cost = Instance.cost;
             Energy = Instance.Energy;

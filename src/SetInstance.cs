@@ -53,20 +53,16 @@ namespace CG_SN
 
             // Lines 2 to 4 hold cost, energy and Energy per sensor type, space separated, in that
             // order; fewer than noTypeSensor tokens throws.
-            string line1 = lines[2];
-            string[] lineValues1 = line1.Split(' ');
-            string line2 = lines[3];
-            string[] lineValues2 = line2.Split(' ');
-            string line3 = lines[4];
-            string[] lineValues3 = line3.Split(' ');
+            string[] lineValues1 = lines[2].Split(' ');
+            string[] lineValues2 = lines[3].Split(' ');
+            string[] lineValues3 = lines[4].Split(' ');
             for (int i = 0; i < noTypeSensor; i++)
             {
                 cost[i] = Double.Parse(lineValues1[i]);
                 energy[i] = Double.Parse(lineValues2[i]);
                 Energy[i] = Double.Parse(lineValues3[i]);
             }
-            string line4 = lines[5];
-            string[] lineValues4 = line4.Split(' ');
+            string[] lineValues4 = lines[5].Split(' ');
             for (int j = 0; j < noPoints; j++)
             {
                 
@@ -74,8 +70,7 @@ namespace CG_SN
                 
             }
 
-            string line5 = lines[6];
-            string[] lineValues5 = line5.Split(' ');
+            string[] lineValues5 = lines[6].Split(' ');
             for (int j = 0; j < 3; j++)
             {
 
@@ -89,8 +84,7 @@ namespace CG_SN
             // The cover line is flattened with point i outermost, then point j, then sensor type
             // k, so noPoints*noPoints*noTypeSensor integers are expected; for 2 points and 2 types
             // that is 8 values.
-            string line6 = lines[7];
-            string[] lineValues6 = line6.Split(' ');
+            string[] lineValues6 = lines[7].Split(' ');
             for (int i = 0; i < noPoints; i++)
             {
                 for (int j = 0; j < noPoints; j++)

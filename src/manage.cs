@@ -126,7 +126,6 @@ namespace CG_SN
                         alg.updatedelta(treez[0], bestobj, si, sk, st, 0);
                         alg.childinitiate();
                         int objsz = (objtree.Count());
-                        double MPObj = alg.getMPobj();
 
                         if (Math.Ceiling(alg.getMPobj()) > bestobj && alg.childStat)
                         {
@@ -144,8 +143,7 @@ namespace CG_SN
                                 if (alg.getMPobj() > objtree[x])
                                 {
                                     double[,,] zHat = new double[I, K, T];
-                                    double[,,] zMaster = new double[I, K, T];
-                                    zMaster = alg.getMz();
+                                    double[,,] zMaster = alg.getMz();
 
                                     for (int i = 0; i < I; i++)
                                     {
@@ -172,8 +170,7 @@ namespace CG_SN
                                     }
                                     else
                                     {
-                                        int[,,] bdelta = new int[I, K, T];
-                                        bdelta = alg.getbdelta();
+                                        int[,,] bdelta = alg.getbdelta();
                                         int[,,] btreez = new int[I, K, T];
 
                                         for (int i = 0; i < I; i++)
@@ -207,7 +204,6 @@ namespace CG_SN
                         alg.updatedelta(treez[0], bestobj, si, sk, st, 1);
                         alg.childinitiate();
                         int objsz = (objtree.Count());
-                        double MPObj = alg.getMPobj();
                         if (Math.Ceiling(alg.getMPobj()) > bestobj && alg.childStat)
                         {
                             objtree.Insert(objsz, -1000000);
@@ -218,8 +214,7 @@ namespace CG_SN
                                 {
 
                                     double[,,] zHat = new double[I, K, T];
-                                    double[,,] zMaster = new double[I, K, T];
-                                    zMaster = alg.getMz();
+                                    double[,,] zMaster = alg.getMz();
 
                                     for (int i = 0; i < I; i++)
                                     {
@@ -240,8 +235,7 @@ namespace CG_SN
                                     }
                                     else
                                     {
-                                        int[,,] bdelta = new int[I, K, T];
-                                        bdelta = alg.getbdelta();
+                                        int[,,] bdelta = alg.getbdelta();
                                         int[,,] btreez = new int[I, K, T];
 
                                         for (int i = 0; i < I; i++)
@@ -577,18 +571,14 @@ namespace CG_SN
 
         private void Calculate_r_ikt(int eNo)
         {
-            double[,][] qi = new double[I, K][];
             double[,] sum_point_qi = new double[I, K];
-            double[] qij = new double[I];
             for (int i = 0; i < I; i++)
             {
                 for (int k = 0; k < K; k++)
                 {
-                    qi[i, k] = new double[I];
                     for (int j = 0; j < I; j++)
                     {
                         sum_point_qi[i, k] = sum_point_qi[i, k] + a[i, j, k] * u_j[j];
-                        qi[i, k][j] = a[i, j, k];
                     }
                     // p weighs covered unmet demand by remaining life; r divides that by type cost
                     // to rank cheaper choices when no placed sensor helps.
@@ -603,9 +593,6 @@ namespace CG_SN
 
             for (int eNo = 0; eNo < T; eNo++)
             {
-                List<double> points = new List<double>() { };
-                List<double> usensor = new List<double>() { };
-
                 Calculate_u_j(eNo);
                 SensorSatisfy(u_j);
 
