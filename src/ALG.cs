@@ -848,7 +848,7 @@ namespace CG_SN
             double LocalLower = 0;
             double sumSsP = 0;
             for (int i = 0; i < T; i++)
-                sumSsP = sumSsP - (SubPrsE[i].ObjValue) - beta_e[i];
+                sumSsP = sumSsP - SubPrsE[i].ObjValue - beta_e[i];
             for (int i = 0; i < 1; i++)
                 sumSsP = sumSsP - SubPr2[i].ObjValue - theta[i];
 

@@ -125,7 +125,7 @@ namespace CG_SN
                     {
                         alg.updatedelta(treez[0], bestobj, si, sk, st, 0);
                         alg.childinitiate();
-                        int objsz = (objtree.Count());
+                        int objsz = objtree.Count();
 
                         if (Math.Ceiling(alg.getMPobj()) > bestobj && alg.childStat)
                         {
@@ -138,7 +138,7 @@ namespace CG_SN
                             // The scan starts at 1 because entry 0 is the node being expanded;
                             // objtree is kept sorted in descending bound order, so the front is
                             // always the most promising open node.
-                            for (int x = (1); x < (objsz + 1); x++)
+                            for (int x = 1; x < objsz + 1; x++)
                             {
                                 if (alg.getMPobj() > objtree[x])
                                 {
@@ -195,7 +195,7 @@ namespace CG_SN
 
                                 }
                             }
-                            objtree.RemoveAt((objtree.Count() - 1));
+                            objtree.RemoveAt(objtree.Count() - 1);
                         }
                     }
 
@@ -203,12 +203,12 @@ namespace CG_SN
                     {
                         alg.updatedelta(treez[0], bestobj, si, sk, st, 1);
                         alg.childinitiate();
-                        int objsz = (objtree.Count());
+                        int objsz = objtree.Count();
                         if (Math.Ceiling(alg.getMPobj()) > bestobj && alg.childStat)
                         {
                             objtree.Insert(objsz, -1000000);
 
-                            for (int x = (1); x < (objsz + 1); x++)
+                            for (int x = 1; x < objsz + 1; x++)
                             {
                                 if (alg.getMPobj() > objtree[x])
                                 {
@@ -259,7 +259,7 @@ namespace CG_SN
 
                                 }
                             }
-                            objtree.RemoveAt((objtree.Count() - 1));
+                            objtree.RemoveAt(objtree.Count() - 1);
                         }
                     }
                 }
@@ -499,9 +499,9 @@ namespace CG_SN
                                 x_ik[i, k] = 1;
                                 COST += c[k];
                             }
-                            if (energyMin[t] > Math.Floor((E[k] / e[k])))
+                            if (energyMin[t] > Math.Floor(E[k] / e[k]))
                             {
-                                energyMin[t] = Math.Floor((E[k] / e[k]));
+                                energyMin[t] = Math.Floor(E[k] / e[k]);
                             }
                         }
 
@@ -582,7 +582,7 @@ namespace CG_SN
                     }
                     // p weighs covered unmet demand by remaining life; r divides that by type cost
                     // to rank cheaper choices when no placed sensor helps.
-                    r_ikt[i, k] = (sum_point_qi[i, k]) * g_ikt[i, k] / c[k];
+                    r_ikt[i, k] = sum_point_qi[i, k] * g_ikt[i, k] / c[k];
                     p_ikt[i, k] = sum_point_qi[i, k] * g_ikt[i, k];
                 }
             }
