@@ -14,9 +14,9 @@ namespace CG_SN
         double MPobj;
         double upperbound = double.MaxValue;
 
-        int I, // # of sensors
-            K, // # of events
-            T; // # of PoIs
+        int I, // # of PoIs
+            K, // # of sensor types
+            T; // # of events
         int BigM;
         int[,,] a;
         int[] d; //d[i]
@@ -33,7 +33,7 @@ namespace CG_SN
         INumVar[] W_e;
         INumVar[,] x_ik;
 
-        IRange[,] equation1; // [n][T]   свт_i a_ik^t * z_ik^t<= d
+        IRange[,] equation1; // [n][T]   ∑_i a_ik^t * z_ik^t<= d
         IRange[,] equation2; // [n][T]  S_ik^t - W_e <= 0
         IObjective[] ReducedCostE; // [T] Objective
 
@@ -229,7 +229,7 @@ namespace CG_SN
                     #region Collecting
                     if (i != T)
                     {
-                        if (SubPrsE[i].GetStatus() == Cplex.Status.Infeasible) //New Addition
+                        if (SubPrsE[i].GetStatus() == Cplex.Status.Infeasible)
                         {
                             whichsub = -1;
                             childStat = false;
@@ -262,7 +262,7 @@ namespace CG_SN
                     ////
                     if (i == T)
                     {
-                        if (SubPr2[0].GetStatus() == Cplex.Status.Infeasible) //New Addition
+                        if (SubPr2[0].GetStatus() == Cplex.Status.Infeasible)
                         {
                             whichsub = -1;
                             childStat = false;
@@ -644,7 +644,7 @@ namespace CG_SN
         }
         void SubProblemConst2()
         {
-            //14: B ≥ свт_i свт_k cixik
+            //14: B ≥ ∑_i ∑_k cixik
             ILinearNumExpr expr4 = SubPr2[0].LinearNumExpr();
             for (int k = 0; k < K; k++)
                 for (int i = 0; i < I; i++)
@@ -838,8 +838,7 @@ namespace CG_SN
 
 
         public double getLB() {
-            // This returns upperbound, which starts at double.MaxValue and is not changed anywhere
-            // in the code shown.
+            // This returns upperbound, which starts at double.MaxValue and is never changed.
             return upperbound;
         }
 
