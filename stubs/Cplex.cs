@@ -164,8 +164,9 @@ namespace ILOG.CPLEX
                     row.SetCoefficient(columns[term.Key], term.Value);
                 rows.Add(row);
             }
+            Dictionary<Var, double> goalTerms = ((LinearExpr)objective.Expr).Sum();
             Google.OrTools.LinearSolver.Objective goal = solver.Objective();
-            foreach (KeyValuePair<Var, double> term in ((LinearExpr)objective.Expr).Sum())
+            foreach (KeyValuePair<Var, double> term in goalTerms)
                 goal.SetCoefficient(columns[term.Key], term.Value);
             goal.SetOptimizationDirection(objective.Maximize);
 
@@ -179,7 +180,7 @@ namespace ILOG.CPLEX
             // The objective of the solution itself: SCIP's own figure can stray from it by 1e-4
             // when the duals reach 1e6, which column generation then takes for an improving column.
             ObjValue = 0;
-            foreach (KeyValuePair<Var, double> term in ((LinearExpr)objective.Expr).Sum())
+            foreach (KeyValuePair<Var, double> term in goalTerms)
                 ObjValue += term.Value * term.Key.Value;
             // OR-Tools' duals follow reduced cost = objective coefficient - sum(dual x entry).
             if (!mip)
